@@ -58,6 +58,10 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
                     ImportMacData();
                     break;
 
+                case "upload":
+                    ImportMacFile();
+                    break;
+
                 case "ExportTransfer":
                     ResponseTransBatchList();
                     break;
@@ -284,6 +288,20 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
     protected void ImportMacFile()
     {
+        // One line for each item: InvoiceNo,VendorCode,DocumentDate (dd/MM/yyyy),ShopID,MaterialCode,Amount,PricePerUnit,ItemDiscount,VATType
+        List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data> importMAC5Data = new List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>();
+        System.IO.StreamReader reader = new System.IO.StreamReader(Request.Files[0].InputStream);
+        string line;
+        while ((line = reader.ReadLine()) != null)
+        {
+            if (line.Trim() == "")
+                continue;
+            string[] f = line.Split(',');
+            importMAC5Data.Add(new POSInventoryPOROModule.ImportMAC5FromTextFile_Data { InvoiceNo = f[0], VendorCode = f[1], DocumentDateString = f[2], ShopID = int.Parse(f[3]), MaterialCode = f[4],
+                Amount = decimal.Parse(f[5]), PricePerUnit = decimal.Parse(f[6]), ItemDiscount = decimal.Parse(f[7]), VATType = int.Parse(f[8]) });
+        }
+        Session["importMac5FromTextFileDataList"] = importMAC5Data;
+        GenJqGrid();
     }
 
 }
