@@ -68,13 +68,14 @@ namespace POSInventoryPOROModule
                 Dictionary<string, long> documentIds = new Dictionary<string, long>();
                 foreach (ImportMAC5FromTextFile_Data row in data)
                 {
+                    string invoice = row.VendorCode + "\t" + row.InvoiceNo;
                     long documentId;
-                    if (!documentIds.TryGetValue(row.VendorCode + "\t" + row.InvoiceNo, out documentId))
+                    if (!documentIds.TryGetValue(invoice, out documentId))
                     {
                         MySqlCommand doc = Command("INSERT INTO drodocument (InvoiceNo, VendorCode, DocumentDate, ShopID, InputBy) VALUES (@p0, @p1, @p2, @p3, @p4)", trans,
                             row.InvoiceNo, row.VendorCode, DateTime.ParseExact(row.DocumentDateString, "dd/MM/yyyy", CultureInfo.InvariantCulture), row.ShopID, staffId);
                         doc.ExecuteNonQuery();
-                        documentId = documentIds[row.VendorCode + "\t" + row.InvoiceNo] = doc.LastInsertedId;
+                        documentId = documentIds[invoice] = doc.LastInsertedId;
                     }
                     Command("INSERT INTO drodocumentdetail (DocumentID, MaterialCode, Amount, PricePerUnit, ItemDiscount, VATType) VALUES (@p0, @p1, @p2, @p3, @p4, @p5)", trans,
                         documentId, row.MaterialCode, row.Amount, row.PricePerUnit, row.ItemDiscount, row.VATType).ExecuteNonQuery();
