@@ -47,7 +47,11 @@ check "import, bad date" "$(get c2 import)" '{"import":"0", "msg":"String was no
 check "nothing written" "$(sql 'SELECT COUNT(*) FROM drodocument')" 2
 check "error logged" "$(tail -n 1 src/LogFiles/ErrorLog_$(date +%Y%m%d).txt | cut -f 2-)" \
   "$(printf 'ImportExportMacData\tImportMacData\tString was not recognized as a valid DateTime.')"
+check "upload, quote and backslash" "$(upload c4 'INV-"5\\,V05,07/03/2026,1,M1,1,1,0,1\n')" \
+  '{"rows":[{"id": "1", "invoiceno":"INV-\"5\\","vendorcode":"V05","docdate":"07/03/2026","shopid":"1","materialcode":"M1","qty":"1","priceperunit":"1","itemdiscount":"0","vattype":"1"}],"pager":"1", "total":0, "records":""}'
 check "macv, no file" "$(get c3 macv)" '{"rows":[],"pager":"1", "total":0, "records":""}'
+# Each request gives its connection back: the pool keeps one, beside this check's own.
+check "connections closed" "$(sql "SHOW STATUS LIKE 'Threads_connected'" | cut -f 2)" 2
 
 echo "$pass passed, $fail failed"
 [ "$fail" = 0 ]

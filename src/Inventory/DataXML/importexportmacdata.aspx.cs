@@ -77,6 +77,11 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
         }
     }
 
+    protected void Page_Unload(object sender, EventArgs e)
+    {
+        conn.Close();
+    }
+
     private DateTime CreateDateFrom()
     {
         int day = int.Parse(Request.Params.Get("d"));
@@ -218,11 +223,11 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
             if (posInv.ImportExportDataFromMAC5_ImportDRODocumentFromMAC4ToDatabase(importMAC5Data, ref refResultText))
             {
-                results.Append("\"import\":\"1\", " + "\"msg\":\"" + refResultText + "\"");
+                results.Append("\"import\":\"1\", " + "\"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
             }
             else
             {
-                results.Append("\"import\":\"0\", " + "\"msg\":\"" + refResultText + "\"");
+                results.Append("\"import\":\"0\", " + "\"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
                 LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles") + System.IO.Path.DirectorySeparatorChar, "ImportExportMacData", "ImportMacData", refResultText);
 
             }
@@ -252,11 +257,11 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
                 for (int i = 0; i <= importMAC5Data.Count - 1; i++)
                 {
-                    results.Append("{\"id\": \"" + System.Convert.ToString(i + 1) + "\", \"invoiceno\":\"" + importMAC5Data[i].InvoiceNo + "\"," +
-                                   "\"vendorcode\":\"" + importMAC5Data[i].VendorCode + "\"," +
-                                   "\"docdate\":\"" + importMAC5Data[i].DocumentDateString + "\"," +
+                    results.Append("{\"id\": \"" + System.Convert.ToString(i + 1) + "\", \"invoiceno\":\"" + HttpUtility.JavaScriptStringEncode(importMAC5Data[i].InvoiceNo) + "\"," +
+                                   "\"vendorcode\":\"" + HttpUtility.JavaScriptStringEncode(importMAC5Data[i].VendorCode) + "\"," +
+                                   "\"docdate\":\"" + HttpUtility.JavaScriptStringEncode(importMAC5Data[i].DocumentDateString) + "\"," +
                                    "\"shopid\":\"" + importMAC5Data[i].ShopID + "\"," +
-                                   "\"materialcode\":\"" + importMAC5Data[i].MaterialCode + "\"," +
+                                   "\"materialcode\":\"" + HttpUtility.JavaScriptStringEncode(importMAC5Data[i].MaterialCode) + "\"," +
                                    "\"qty\":\"" + string.Format("{0:#,#0}", importMAC5Data[i].Amount) + "\"," +
                                    "\"priceperunit\":\"" + string.Format("{0:#,#0.##}", importMAC5Data[i].PricePerUnit) + "\"," +
                                    "\"itemdiscount\":\"" + string.Format("{0:#,#0}", importMAC5Data[i].ItemDiscount) + "\"," +
