@@ -104,12 +104,12 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
     protected void ResponseFranReqBatchList()
     {
-        List <POSInventoryPOROModule.SearchDocumentBatchResult_Data> dt = posInv.ImportExportDataFromMAC5_SearchDocumentBatchDetail(POSInventoryPOROModule.ExportToMAC5DataType.FRANCHISE_REQUEST, CreateDateFrom(), CreateDateTo(), ref refResultText);
-        BatchJQGrid objBatchJQGrid = new BatchJQGrid(1, 0, dt.Count(), "btnExportFranchise");
+        List <POSInventoryPOROModule.SearchDocumentBatchResult_Data> batches = posInv.ImportExportDataFromMAC5_SearchDocumentBatchDetail(POSInventoryPOROModule.ExportToMAC5DataType.FRANCHISE_REQUEST, CreateDateFrom(), CreateDateTo(), ref refResultText);
+        BatchJQGrid objBatchJQGrid = new BatchJQGrid(1, 0, batches.Count, "btnExportFranchise");
 
         objBatchJQGrid.rows = new List<BatchJQGrid.Rows>();
 
-        foreach (var docBB in dt)
+        foreach (var docBB in batches)
         {
             var row = new BatchJQGrid.Rows();
             row.DocumentBatchID = docBB.DocumentBatchID;
@@ -131,12 +131,12 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
     protected void ResponseFranTransBatchList()
     {
-        List<POSInventoryPOROModule.SearchDocumentBatchResult_Data> dt = posInv.ImportExportDataFromMAC5_SearchDocumentBatchDetail(POSInventoryPOROModule.ExportToMAC5DataType.FRANCHISE_TRANSFER, CreateDateFrom(), CreateDateTo(), ref refResultText);
-        BatchJQGrid objBatchJQGrid = new BatchJQGrid(1, 0, dt.Count(), "btnExportFranchise");
+        List<POSInventoryPOROModule.SearchDocumentBatchResult_Data> batches = posInv.ImportExportDataFromMAC5_SearchDocumentBatchDetail(POSInventoryPOROModule.ExportToMAC5DataType.FRANCHISE_TRANSFER, CreateDateFrom(), CreateDateTo(), ref refResultText);
+        BatchJQGrid objBatchJQGrid = new BatchJQGrid(1, 0, batches.Count, "btnExportFranchise");
 
         objBatchJQGrid.rows = new List<BatchJQGrid.Rows>();
 
-        foreach (var docBB in dt)
+        foreach (var docBB in batches)
         {
             var row = new BatchJQGrid.Rows();
             row.DocumentBatchID = docBB.DocumentBatchID;
@@ -158,12 +158,12 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
     
     protected void ResponseTransBatchList()
     {
-        List<POSInventoryPOROModule.SearchDocumentBatchResult_Data> dt = posInv.ImportExportDataFromMAC5_SearchDocumentBatchDetail(POSInventoryPOROModule.ExportToMAC5DataType.DATA_IN_MAC5_FORMAT, CreateDateFrom(), CreateDateTo(), ref refResultText);
-        BatchJQGrid objBatchJQGrid = new BatchJQGrid(1, 0, dt.Count(), "btnExportTransfer");
+        List<POSInventoryPOROModule.SearchDocumentBatchResult_Data> batches = posInv.ImportExportDataFromMAC5_SearchDocumentBatchDetail(POSInventoryPOROModule.ExportToMAC5DataType.DATA_IN_MAC5_FORMAT, CreateDateFrom(), CreateDateTo(), ref refResultText);
+        BatchJQGrid objBatchJQGrid = new BatchJQGrid(1, 0, batches.Count, "btnExportTransfer");
 
         objBatchJQGrid.rows = new List<BatchJQGrid.Rows>();
 
-        foreach (var docBB in dt)
+        foreach (var docBB in batches)
         {
             var row = new BatchJQGrid.Rows();
             row.DocumentBatchID = docBB.DocumentBatchID;
