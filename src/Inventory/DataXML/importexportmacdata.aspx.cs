@@ -218,16 +218,15 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
         if (Session["importMac5FromTextFileDataList"] != null)
         {
-            List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data> importMAC5Data = new List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>();
-            importMAC5Data = (List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>)Session["importMac5FromTextFileDataList"];
+            List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data> importMAC5Data = (List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>)Session["importMac5FromTextFileDataList"];
 
             if (posInv.ImportExportDataFromMAC5_ImportDRODocumentFromMAC4ToDatabase(importMAC5Data, ref refResultText))
             {
-                results.Append("\"import\":\"1\", " + "\"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
+                results.Append("\"import\":\"1\", \"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
             }
             else
             {
-                results.Append("\"import\":\"0\", " + "\"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
+                results.Append("\"import\":\"0\", \"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
                 LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles") + System.IO.Path.DirectorySeparatorChar, "ImportExportMacData", "ImportMacData", refResultText);
 
             }
@@ -249,8 +248,7 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
 
         if (Session["importMac5FromTextFileDataList"] != null)
         {
-            List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data> importMAC5Data = new List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>();
-            importMAC5Data = (List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>) Session["importMac5FromTextFileDataList"];
+            List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data> importMAC5Data = (List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>) Session["importMac5FromTextFileDataList"];
 
             if (importMAC5Data.Count > 0)
             {
