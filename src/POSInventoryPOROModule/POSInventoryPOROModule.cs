@@ -60,7 +60,7 @@ namespace POSInventoryPOROModule
         }
 
         // Writes the rows as DRO documents, one for each invoice, in one transaction.
-        public bool ImportExportDataFromMAC5_ImportDRODocumentFromMAC4ToDatabase(List<ImportMAC5FromTextFile_Data> data, ref string resultText)
+        public bool ImportExportDataFromMAC5_ImportDRODocumentFromMAC5ToDatabase(List<ImportMAC5FromTextFile_Data> data, ref string resultText)
         {
             MySqlTransaction trans = conn.BeginTransaction();
             try

@@ -220,7 +220,7 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
         {
             List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data> importMAC5Data = (List<POSInventoryPOROModule.ImportMAC5FromTextFile_Data>)Session["importMac5FromTextFileDataList"];
 
-            if (posInv.ImportExportDataFromMAC5_ImportDRODocumentFromMAC4ToDatabase(importMAC5Data, ref refResultText))
+            if (posInv.ImportExportDataFromMAC5_ImportDRODocumentFromMAC5ToDatabase(importMAC5Data, ref refResultText))
             {
                 results.Append("\"import\":\"1\", \"msg\":\"" + HttpUtility.JavaScriptStringEncode(refResultText) + "\"");
             }
