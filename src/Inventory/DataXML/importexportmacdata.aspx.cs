@@ -299,9 +299,9 @@ public partial class Inventory_DataXML_ImportExportMacData : System.Web.UI.Page
         {
             if (line.Trim() == "")
                 continue;
-            string[] f = line.Split(',');
-            importMAC5Data.Add(new POSInventoryPOROModule.ImportMAC5FromTextFile_Data { InvoiceNo = f[0], VendorCode = f[1], DocumentDateString = f[2], ShopID = int.Parse(f[3]), MaterialCode = f[4],
-                Amount = decimal.Parse(f[5]), PricePerUnit = decimal.Parse(f[6]), ItemDiscount = decimal.Parse(f[7]), VATType = int.Parse(f[8]) });
+            string[] fields = line.Split(',');
+            importMAC5Data.Add(new POSInventoryPOROModule.ImportMAC5FromTextFile_Data { InvoiceNo = fields[0], VendorCode = fields[1], DocumentDateString = fields[2], ShopID = int.Parse(fields[3]), MaterialCode = fields[4],
+                Amount = decimal.Parse(fields[5]), PricePerUnit = decimal.Parse(fields[6]), ItemDiscount = decimal.Parse(fields[7]), VATType = int.Parse(fields[8]) });
         }
         Session["importMac5FromTextFileDataList"] = importMAC5Data;
         GenJqGrid();
